@@ -32,9 +32,6 @@ namespace Backrooms
             if (player != null) //If the object is not empty
             {
                 StartCoroutine(Teleport(player.playerClientId));
-                // This request goes out at once, so a player entering the exit reaches the server
-                // twice, once now and once after the delay.
-                Backrooms.Instance.TeleportOutOfBackroomsServerRpc(player.playerClientId);
             }
         }
     }

@@ -23,7 +23,7 @@ namespace Backrooms
             // The asset bundle file named backrooms must sit next to the plugin DLL.
             AssetBundle = AssetBundle.LoadFromFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "backrooms"));
             // The bundle is loaded before patching so the patches can load prefabs from it.
-            Harmony.CreateAndPatchAll(typeof(Hook));
+            new Harmony("Daldarex.Backrooms").CreateClassProcessor(typeof(Hook)).Patch();
             Logger.LogInfo("Plugin Backrooms is loaded!");
             // Find and run our methods tagged with RuntimeInitializeOnLoadMethod, needed to use our Assets
             foreach (var type in Assembly.GetExecutingAssembly().GetTypes())

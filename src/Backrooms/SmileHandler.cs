@@ -61,7 +61,8 @@ namespace Backrooms
                         // Assumes PossibleSpawnPoint is not empty; an empty list gives an index of
                         // 0 on a list with no items.
                         int idx = UnityEngine.Random.Range(0, Backrooms.Instance.PossibleSpawnPoint.Count);
-                        NavMeshAgent.SetDestination(Backrooms.Instance.PossibleSpawnPoint[idx]); // Get new random destination if we don't have a target
+                        Vector2 position = Backrooms.Instance.PossibleSpawnPoint[idx];
+                        NavMeshAgent.SetDestination(new Vector3(position.x, Backrooms.Offset, position.y)); // Get new random destination if we don't have a target
                     }
 
                 }
