@@ -243,7 +243,7 @@ namespace UnityEngine
         {
             if (!File.Exists(path))
                 return null;
-            AssetBundle bundle = new AssetBundle { name = Path.GetFileName(path) };
+            AssetBundle bundle = new AssetBundle();
             string[][] lines = File.ReadAllLines(path).Where(l => !l.StartsWith('#') && l.Contains(':')).Select(l => l.Split(':', 2)).ToArray();
             foreach (string[] line in lines)
                 bundle.prefabs[line[0]] = new GameObject(Path.GetFileNameWithoutExtension(line[0]), true);
