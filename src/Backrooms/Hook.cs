@@ -15,7 +15,7 @@ namespace Backrooms
         /// Prefix on the death-zone kill: returning false skips the real kill because the player is
         /// sent to the maze instead.
         /// </summary>
-        [HarmonyPatch((typeof(KillLocalPlayer)), "KillPlayer")]
+        [HarmonyPatch(typeof(KillLocalPlayer), "KillPlayer")]
         [HarmonyPrefix]
         private static bool BeforeKilling(PlayerControllerB playerWhoTriggered)
         {
@@ -41,7 +41,7 @@ namespace Backrooms
         /// Same roll as the kill patch, applied to every hit; a successful roll cancels that
         /// damage.
         /// </summary>
-        [HarmonyPatch((typeof(PlayerControllerB)), "DamagePlayer")]
+        [HarmonyPatch(typeof(PlayerControllerB), "DamagePlayer")]
         [HarmonyPrefix]
         private static bool BeforeDamage(PlayerControllerB __instance)
         {
@@ -59,7 +59,7 @@ namespace Backrooms
             return true;
         }
 
-        [HarmonyPatch((typeof(PlayerControllerB)), "Start")]
+        [HarmonyPatch(typeof(PlayerControllerB), "Start")]
         [HarmonyPostfix]
         private static void AddComponents(PlayerControllerB __instance)
         {
@@ -68,7 +68,7 @@ namespace Backrooms
             __instance.gameObject.AddComponent<BackroomsHelper>();
         }
 
-        [HarmonyPatch((typeof(RoundManager)), "Start")]
+        [HarmonyPatch(typeof(RoundManager), "Start")]
         [HarmonyPostfix]
         private static void SpawnBackrooms(RoundManager __instance)
         {
@@ -83,7 +83,7 @@ namespace Backrooms
             obj.GetComponent<NetworkObject>().Spawn(false);
 
         }
-        [HarmonyPatch((typeof(RoundManager)), "UnloadSceneObjectsEarly")]
+        [HarmonyPatch(typeof(RoundManager), "UnloadSceneObjectsEarly")]
         [HarmonyPostfix]
         public static void DeleteBackrooms(RoundManager __instance) // Remove garbages when we are unloading the scene
         {
@@ -96,7 +96,7 @@ namespace Backrooms
         /// <summary>
         /// Runs as a prefix so the maze is regenerated before the new level loads.
         /// </summary>
-        [HarmonyPatch((typeof(RoundManager)), "LoadNewLevel")]
+        [HarmonyPatch(typeof(RoundManager), "LoadNewLevel")]
         [HarmonyPrefix]
         public static void GenerateBackrooms(RoundManager __instance) // Update the backrooms dungeon when we change the planet
         {
@@ -106,7 +106,7 @@ namespace Backrooms
 
 
         }
-        [HarmonyPatch((typeof(StartOfRound)), "WritePlayerNotes")]
+        [HarmonyPatch(typeof(StartOfRound), "WritePlayerNotes")]
         [HarmonyPostfix]
         public static void BackroomsPlayerNote(StartOfRound __instance)
         {
@@ -123,7 +123,7 @@ namespace Backrooms
                 }
             }
         }
-        [HarmonyPatch((typeof(MenuManager)), "Start")]
+        [HarmonyPatch(typeof(MenuManager), "Start")]
         [HarmonyPostfix]
         public static void NetworkManagerPatch(MenuManager __instance)
         {
