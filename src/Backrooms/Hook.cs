@@ -79,7 +79,7 @@ namespace Backrooms
                 return;
             Debug.Log("Spawning backrooms");
             // The maze sits at a fixed height, Backrooms.Offset, rather than in the level itself.
-            GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Loader.AssetBundle.LoadAsset<GameObject>("assets/backrooms/backrooms.prefab"), new Vector3(0, Backrooms.Offset, 0), Quaternion.identity);
+            GameObject obj = UnityEngine.Object.Instantiate(Loader.AssetBundle.LoadAsset<GameObject>("assets/backrooms/backrooms.prefab"), new Vector3(0, Backrooms.Offset, 0), Quaternion.identity);
             obj.GetComponent<NetworkObject>().Spawn(false);
 
         }

@@ -60,8 +60,7 @@ namespace Backrooms
                     {
                         // Assumes PossibleSpawnPoint is not empty; an empty list gives an index of
                         // 0 on a list with no items.
-                        int idx = UnityEngine.Random.Range(0, Backrooms.Instance.PossibleSpawnPoint.Count);
-                        Vector2 position = Backrooms.Instance.PossibleSpawnPoint[idx];
+                        Vector2 position = Backrooms.Instance.PossibleSpawnPoint[UnityEngine.Random.Range(0, Backrooms.Instance.PossibleSpawnPoint.Count)];
                         NavMeshAgent.SetDestination(new Vector3(position.x, Backrooms.Offset, position.y)); // Get new random destination if we don't have a target
                     }
 
