@@ -64,7 +64,7 @@ namespace Backrooms
 
                 // Client will setup a callback to track when its approximately locally synchronized NetworkVariables
                 // have changed.
-                SharedOdds.OnValueChanged += OnSomeValueChanged;
+                SharedOdds.OnValueChanged += OnSharedOddsChanged;
             }
         }
 
@@ -73,18 +73,18 @@ namespace Backrooms
         /// </summary>
         private void NetworkManager_OnClientConnectedCallback(ulong obj)
         {
-            StartChangingNetworkVariable();
+            StopTrackingClientConnections();
         }
 
         /// <summary>
         /// Callback when the shared odds NetworkVariable has changed locally.
         /// </summary>
-        private void OnSomeValueChanged(float previous, float current)
+        private void OnSharedOddsChanged(float previous, float current)
         {
             Debug.Log($"Detected NetworkVariable Change: Previous: {previous} | Current: {current}");
         }
 
-        private void StartChangingNetworkVariable()
+        private void StopTrackingClientConnections()
         {
             NetworkManager.OnClientConnectedCallback -= NetworkManager_OnClientConnectedCallback;
         }
